@@ -67,7 +67,7 @@ public class ComputerAI : MonoBehaviour
 			yield return waitForSecondsAISlow;
 		}
 
-		if(mScorecard.IsOpen && mScorecard.Type == ScorecardType.SinglePlayer
+		if(mScorecard.IsOpen && mScorecard.Type == Scorecard.GameType.Singleplayer
 			&& mScorecard.PlayerTurn != 0 && !mScorecard.GameOver)
 		{
 			if(mCommands.RollsLeft == 3)
@@ -510,7 +510,7 @@ public class ComputerAI : MonoBehaviour
 				    cat.Score = 45;
 			    }
             }
-            if(mScorecard.GetFiveOfAKindStatus() != Scorecard.Status.Eliminated)
+            if(mScorecard.GetFiveOfAKindStatus() != 0)
             {
                 CategoryCalculation cat = mCategoryCalculation[holdData][(int)Category.FiveOfAKind];
 			    cat.Rating = 0;

@@ -72,6 +72,15 @@ public class PopupManager : MonoBehaviour
 
 
 
+	// Popup templates, by their number of buttons
+	public static class Template
+	{
+		public const int Loading = 0;
+		public const int OkButton = 1;
+		public const int OkCancelButton = 2;
+		public const int OkCancelHideButton = 3;
+	}
+
 	// Importance of the popup
 	public enum Importance
 	{

@@ -88,7 +88,7 @@ public class SaveManager : MonoBehaviour
             {
                 sLocalSavedGameIds[savedIds[i]] = savedIds[i];
                 string[] names = PlayerPrefsX.GetStringArray(string.Format(sLocalGameNamesKey, savedIds[i]));
-                sMainMenu.AddSavedGame(savedIds[i], names[4] == "0" ? Scorecard.GameType.Best2 : Scorecard.GameType.Best3, names);
+                sMainMenu.AddSavedGame(savedIds[i], names[4] == "0" ? Scorecard.GameType.Singleplayer : Scorecard.GameType.PassAndPlay, names);
             }
         }
         if(PlayerPrefs.HasKey(sOnlineSavedIdsKey))
@@ -224,7 +224,7 @@ public class SaveManager : MonoBehaviour
             int[] savedIds = new int[sLocalSavedGameIds.Count];
             sLocalSavedGameIds.Values.CopyTo(savedIds, 0);
             PlayerPrefsX.SetIntArray(sLocalSavedIdsKey, savedIds);
-            sMainMenu.AddSavedGame(id, names[4] == "0" ? Scorecard.GameType.Best2 : Scorecard.GameType.Best3, names);
+            sMainMenu.AddSavedGame(id, names[4] == "0" ? Scorecard.GameType.Singleplayer : Scorecard.GameType.PassAndPlay, names);
         }
         PlayerPrefsX.SetIntArray(string.Format(sLocalGameDataKey, id), data);
         PlayerPrefsX.SetStringArray(string.Format(sLocalGameNamesKey, id), names);
@@ -300,7 +300,7 @@ public class SaveManager : MonoBehaviour
 
         if (!hasAllData)
         {
-            PopupManager.Instance.CreatePopup(PopupManager.PopupType.Alert, PopupManager.Importance.Standard, "Loading Error",
+            PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.Standard, "Loading Error",
                 "Some or all of this game's data is missing! This is terrible news. You can finish it from whatever state it's in now, or close and remove it.");
         }
     }

@@ -9,6 +9,9 @@ public class Scorecard : CanvasScreen
     public static readonly Color HintScoreColor = new Color(0f, 0f, 1f, 1f);
     public static readonly Color SelectedScoreColor = new Color(1f, 0f, 0f, 1f);
 
+    public const int kMinPassAndPlayPlayers = 2;
+    public const int kMaxPassAndPlayPlayers = 4;
+
     public enum GameType { Singleplayer, PassAndPlay, OnlineTurnBased, OnlineGameBased }
     public enum Variety { FourOfAKind, FourOfAColor, FullHouse, PaintedHouse, Straight, Rainbow, Chance, Flush, FiveOfAKind }
 
@@ -725,7 +728,7 @@ public class Scorecard : CanvasScreen
             mCommands.Reset();
             NewGameReset(0);
 
-            PopupManager.Instance.CreatePopup(PopupManager.Popup.Ok, PopupManager.Importance.Standard,
+            PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.Standard,
                 "Game Error", "There was a problem connecting both players. Please try again.", "OK", () =>
             {
                 MainScreenManager.ResetScreens();
@@ -2309,7 +2312,7 @@ public class Scorecard : CanvasScreen
 
         if (NeedToResendTurn)
         {
-            PopupManager.Instance.CreatePopup(PopupManager.Popup.Ok, PopupManager.Importance.Standard,
+            PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.Standard,
                 "Google Play Games Error", "Your turn couldn't be sent to google play games. Please check your connection then try sending it again.");
         }
         else if (gameOver)

@@ -170,7 +170,7 @@ public class ScorecardCommands : MonoBehaviour {
             mRemoveButton.SetActive(false);
 
             if (mScorecard.PlayerView == mScorecard.PlayerTurn &&
-                    (mScorecard.Type != Scorecard.ScorecardType.AI ||
+                    (mScorecard.Type != Scorecard.GameType.Singleplayer ||
                             mScorecard.PlayerTurn == 0) &&
                     (!mScorecard.IsOnlineGame ||
                             mScorecard.PlayerTurn == mScorecard.OnlineSelfPlayer)) {
@@ -184,7 +184,7 @@ public class ScorecardCommands : MonoBehaviour {
                 mEndTurnButton.SetActive(false);
 
                 if ((!mScorecard.IsOnlineGame || mScorecard.PlayerTurn == mScorecard.OnlineSelfPlayer) &&
-                        (mScorecard.Type != Scorecard.ScorecardType.AI || mScorecard.PlayerTurn != mScorecard.PlayerView)) {
+                        (mScorecard.Type != Scorecard.GameType.Singleplayer || mScorecard.PlayerTurn != mScorecard.PlayerView)) {
                     mWaitingButton.SetActive(false);
                     mActiveButton.SetActive(true);
                 } else {
@@ -217,7 +217,7 @@ public class ScorecardCommands : MonoBehaviour {
     // set the chosen die to the opposite select state from what it was
     public void ToggleDie(int index) {
         // ignore taps while the computer player is taking its turn
-        if (mScorecard.Type == Scorecard.ScorecardType.AI && mScorecard.PlayerTurn > 0) {
+        if (mScorecard.Type == Scorecard.GameType.Singleplayer && mScorecard.PlayerTurn > 0) {
             return;
         }
 
@@ -306,7 +306,7 @@ public class ScorecardCommands : MonoBehaviour {
 
         SetRolls(RollsLeft - 1);
 
-        if (mScorecard.Type != Scorecard.ScorecardType.AI ||
+        if (mScorecard.Type != Scorecard.GameType.Singleplayer ||
                 mScorecard.PlayerTurn == 0 ||
                 !UserSettings.SilentAIEnabled) {
             AudioManager.Instance.PlaySound(AudioManager.Clip.RollDice);
@@ -375,7 +375,7 @@ public class ScorecardCommands : MonoBehaviour {
                     mScorecard.DeviceStatistics.FiveOfAKindWastes++;
                 }
             } else {
-                if (mScorecard.Type != Scorecard.ScorecardType.AI ||
+                if (mScorecard.Type != Scorecard.GameType.Singleplayer ||
                         mScorecard.PlayerTurn == 0 ||
                         !UserSettings.SilentAIEnabled) {
                     AudioManager.Instance.PlaySound(AudioManager.Clip.FiveOfAKind);

@@ -18,7 +18,7 @@ public class ScorecardPlayerList : MonoBehaviour {
         }
     }
 
-    public void SetupPlayerInfo(int index, string name, int score) {
+    public void SetupPlayerInfo(int index, string name, int score = 0) {
         mPlayerTabs[index].SetName(name);
         mPlayerTabs[index].SetScore(score, false);
     }
@@ -33,7 +33,7 @@ public class ScorecardPlayerList : MonoBehaviour {
         }
     }
 
-    public void SetScore(int index, int score, bool preview) {
+    public void SetScore(int index, int score, bool preview = false) {
         mPlayerTabs[index].SetScore(score, preview);
     }
 
