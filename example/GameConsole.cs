@@ -148,7 +148,7 @@ public class GameConsole
     private void Print(GameObject obj, List<string> lines)
     {
         List<GameObject> children = Children(obj);
-        if (IsLeaf(obj) || children.All(IsLeaf))
+        if (obj.GetComponent<Canvas>() == null && (IsLeaf(obj) || children.All(IsLeaf)))
         {
             string text = Flatten(obj);
             if (text.Length > 0)

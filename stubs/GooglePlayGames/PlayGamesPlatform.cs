@@ -4,7 +4,9 @@
 // PLAYGAMES_PLAYER, the local player's name (default "Player"); PLAYGAMES_SIGNIN_FAILS, "1" makes
 // every sign-in fail. Every answer comes on the next frame through a hidden behaviour, which also
 // polls the folder once a simulated second and tells the configured delegates about other
-// players' changes to the signed-in player's matches. The "UIs" print what they would show.
+// players' changes to the signed-in player's matches since the player last looked (kept in the
+// player's file, so what happened while the app was closed is told at the next start).
+// The "UIs" print what they would show.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,9 +26,6 @@ namespace GooglePlayGames
 
         private string mUserName; // null while signed out
         private string mDefaultLeaderboard = string.Empty;
-        // The version of each of the player's matches, and their status in it, when last looked at
-        private Dictionary<string, (uint Version, Participant.ParticipantStatus Status)> mSeen =
-            new Dictionary<string, (uint Version, Participant.ParticipantStatus Status)>();
 
         private PlayGamesPlatform()
         {
@@ -88,8 +87,6 @@ namespace GooglePlayGames
                     string name = Environment.GetEnvironmentVariable("PLAYGAMES_PLAYER");
                     mUserName = string.IsNullOrEmpty(name) ? "Player" : name;
                     PlayGamesStore.SavePlayer(PlayGamesStore.LoadPlayer(mUserName)); // creates the player's file if missing
-                    mSeen.Clear();
-                    LookAtMatches(false);
                 }
                 callback(success);
             });
@@ -98,7 +95,6 @@ namespace GooglePlayGames
         public void SignOut()
         {
             mUserName = null;
-            mSeen.Clear();
         }
 
         public Achievement GetAchievement(string achievementId)
@@ -186,28 +182,42 @@ namespace GooglePlayGames
             action();
         }
 
-        // Notes the version of each of the player's matches; with notify, tells the delegates
-        // about the ones another player changed since last time
-        internal void LookAtMatches(bool notify)
+        // Tells the delegates about the player's matches that another player changed since the
+        // player last looked (in this run or an earlier one, as notifications wait on a phone)
+        internal void LookAtMatches()
         {
             string me = mUserName;
             if (me == null)
                 return;
+            PlayerRecord player = PlayGamesStore.LoadPlayer(me);
+            var changed = new List<MatchRecord>();
             foreach (MatchRecord record in PlayGamesStore.LoadMatches())
             {
                 if (TurnBasedClient.Visible(record, me) == null)
                     continue;
+                SeenRecord seen;
+                if (!player.Seen.TryGetValue(record.Id, out seen) || seen.Version != record.Version)
+                    changed.Add(record);
+            }
+            if (changed.Count == 0)
+                return;
+
+            var before = new Dictionary<string, SeenRecord>(player.Seen);
+            foreach (MatchRecord record in changed)
+            {
+                player.Seen[record.Id] = new SeenRecord { Version = record.Version, Status = record.Find(me).Status };
+            }
+            PlayGamesStore.SavePlayer(player);
+
+            foreach (MatchRecord record in changed)
+            {
                 Participant.ParticipantStatus status = record.Find(me).Status;
-                (uint Version, Participant.ParticipantStatus Status) seen;
-                bool known = mSeen.TryGetValue(record.Id, out seen);
-                if (known && seen.Version == record.Version)
-                    continue;
-                mSeen[record.Id] = (record.Version, status);
-                if (!notify || sConfiguration == null || record.ChangedBy == me || status == Participant.ParticipantStatus.NotInvitedYet)
+                if (sConfiguration == null || record.ChangedBy == me || status == Participant.ParticipantStatus.NotInvitedYet)
                     continue;
 
                 var match = new TurnBasedMatch(record, me);
-                if (status == Participant.ParticipantStatus.Invited && (!known || seen.Status != Participant.ParticipantStatus.Invited))
+                SeenRecord seen;
+                if (status == Participant.ParticipantStatus.Invited && (!before.TryGetValue(record.Id, out seen) || seen.Status != Participant.ParticipantStatus.Invited))
                 {
                     if (sConfiguration.InvitationDelegate != null)
                         sConfiguration.InvitationDelegate(new Invitation(match, match.Participants.Find(p => p.DisplayName == record.ChangedBy)), false);
@@ -230,7 +240,7 @@ namespace GooglePlayGames
             if (Engine.Time >= mNextPoll)
             {
                 mNextPoll = Engine.Time + 1f;
-                PlayGamesPlatform.Instance.LookAtMatches(true);
+                PlayGamesPlatform.Instance.LookAtMatches();
             }
         }
     }

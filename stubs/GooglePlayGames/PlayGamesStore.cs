@@ -1,7 +1,7 @@
 // Stand-in for the Google Play Games service: its server, kept as JSON files in the folder the
 // setting PLAYGAMES_FOLDER names (default "PlayGames" in the working folder), so that several
 // runs of the game share it as phones share the service: players/<name>.json holds a player's
-// achievements, best scores and dismissed matches; matches/match-<n>.json holds one match.
+// achievements, best scores, dismissed matches and the matches it has seen; matches/match-<n>.json holds one match.
 // Files are read fresh for every operation and written whole (temp file, then moved into place).
 using System;
 using System.Collections.Generic;
@@ -19,6 +19,14 @@ namespace GooglePlayGames
         public Dictionary<string, AchievementRecord> Achievements { get; set; } = new Dictionary<string, AchievementRecord>();
         public Dictionary<string, long> Scores { get; set; } = new Dictionary<string, long>();
         public List<string> DismissedMatches { get; set; } = new List<string>();
+        // The version of each of the player's matches, and their status in it, when last looked at
+        public Dictionary<string, SeenRecord> Seen { get; set; } = new Dictionary<string, SeenRecord>();
+    }
+
+    internal class SeenRecord
+    {
+        public uint Version { get; set; }
+        public Participant.ParticipantStatus Status { get; set; }
     }
 
     internal class AchievementRecord
