@@ -184,9 +184,11 @@ namespace UnityEngine
             }
         }
 
-        // The app is closed: PlayerPrefs are written, as Unity does on quit
+        // The player leaves the app and it is closed: it is paused first, as on a phone, and
+        // PlayerPrefs are written, as Unity does on quit
         public static void Quit()
         {
+            Pause(true);
             PlayerPrefs.Save();
         }
 
