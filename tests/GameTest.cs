@@ -75,21 +75,23 @@ public abstract class GameTest : IDisposable
         return text.text == "" || text.fontStyle == FontStyles.Italic ? -1 : int.Parse(text.text);
     }
 
-    // Sets the rolled dice to these faces, as if they had been rolled
-    protected void Rig(params int[] faces)
+    // Sets the rolled dice to these faces (and colors), as if they had been rolled
+    protected void Rig(int[] faces, int[] colors = null)
     {
         for (int i = 0; i < 5; i++)
         {
             Dice.SetDieValue(i, faces[i]);
+            if (colors != null)
+                Dice.SetDieColor(i, colors[i]);
         }
     }
 
-    // Rolls, scores the box and ends the turn
-    protected void PlayTurn(string box, params int[] faces)
+    // Rolls (the dice given, if any), scores the box and ends the turn
+    protected void PlayTurn(string box, int[] faces = null, int[] colors = null)
     {
         Do("ScorecardCommands.RollDice");
-        if (faces.Length > 0)
-            Rig(faces);
+        if (faces != null)
+            Rig(faces, colors);
         Do(box, "ScorecardCommands.EndTurn");
     }
 

@@ -10,15 +10,6 @@ public class ScoringTests : GameTest
         Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1");
     }
 
-    private void Set(int[] faces, int[] colors)
-    {
-        Rig(faces);
-        for (int i = 0; i < 5; i++)
-        {
-            Dice.SetDieColor(i, colors[i]);
-        }
-    }
-
     [Theory]
     [InlineData(Scorecard.Variety.FourOfAKind, new[] { 2, 2, 2, 2, 5 }, new[] { 1, 2, 3, 4, 5 }, 13)]
     [InlineData(Scorecard.Variety.FourOfAKind, new[] { 2, 2, 2, 5, 5 }, new[] { 1, 2, 3, 4, 5 }, 0)]
@@ -41,7 +32,7 @@ public class ScoringTests : GameTest
     {
         Assert.Equal(0, Dice.GetScoreForVariety(Scorecard.Variety.Chance)); // nothing before the first roll
         Do("ScorecardCommands.RollDice");
-        Set(faces, colors);
+        Rig(faces, colors);
 
         Assert.Equal(expected, Dice.GetScoreForVariety(variety));
     }
@@ -50,7 +41,7 @@ public class ScoringTests : GameTest
     public void SinglesCountTheirFaceAndColorsTheFacesOfTheirColor()
     {
         Do("ScorecardCommands.RollDice");
-        Set(new[] { 4, 4, 1, 2, 4 }, new[] { 2, 2, 5, 2, 1 });
+        Rig(new[] { 4, 4, 1, 2, 4 }, new[] { 2, 2, 5, 2, 1 });
 
         Assert.Equal(12, Dice.GetScoreForSingles(4));
         Assert.Equal(0, Dice.GetScoreForSingles(3));
@@ -61,25 +52,25 @@ public class ScoringTests : GameTest
     [Fact]
     public void SinglesBonusComesAt63AndColorsBonusAt65()
     {
-        PlayTurn("Scorecard.OnClickSingleField 5", 6, 6, 6, 6, 6);
-        PlayTurn("Scorecard.OnClickSingleField 4", 5, 5, 5, 5, 1);
-        PlayTurn("Scorecard.OnClickSingleField 3", 4, 4, 4, 1, 2);
+        PlayTurn("Scorecard.OnClickSingleField 5", new[] { 6, 6, 6, 6, 6 });
+        PlayTurn("Scorecard.OnClickSingleField 4", new[] { 5, 5, 5, 5, 1 });
+        PlayTurn("Scorecard.OnClickSingleField 3", new[] { 4, 4, 4, 1, 2 });
         Assert.Equal(62, Score("Singles Subtotal"));
         Assert.Equal("Singles Bonus 35 at 63", Text("Singles Bonus"));
 
-        PlayTurn("Scorecard.OnClickSingleField 0", 1, 2, 2, 2, 2);
+        PlayTurn("Scorecard.OnClickSingleField 0", new[] { 1, 2, 2, 2, 2 });
         Assert.Equal(35, Score("Singles Bonus"));
         Assert.Equal(98, Score("Singles Total"));
 
         foreach (int color in new[] { 1, 2 })
         {
             Do("ScorecardCommands.RollDice");
-            Set(new[] { 6, 6, 6, 6, 6 }, new[] { color, color, color, color, color });
+            Rig(new[] { 6, 6, 6, 6, 6 }, new[] { color, color, color, color, color });
             Do("Scorecard.OnClickColorField " + (color - 1), "ScorecardCommands.EndTurn");
         }
         Assert.Equal(-1, Score("Colors Bonus"));
         Do("ScorecardCommands.RollDice");
-        Set(new[] { 1, 1, 1, 1, 1 }, new[] { 3, 3, 3, 3, 3 });
+        Rig(new[] { 1, 1, 1, 1, 1 }, new[] { 3, 3, 3, 3, 3 });
         Do("Scorecard.OnClickColorField 2", "ScorecardCommands.EndTurn");
         Assert.Equal(35, Score("Colors Bonus"));
         Assert.Equal(100, Score("Colors Total"));
@@ -88,11 +79,11 @@ public class ScoringTests : GameTest
     [Fact]
     public void AnotherFiveOfAKindEarnsABonusAndIsAJokerOnceItsSinglesBoxIsUsed()
     {
-        PlayTurn("Scorecard.OnClickVarietyField 8", 3, 3, 3, 3, 3);
+        PlayTurn("Scorecard.OnClickVarietyField 8", new[] { 3, 3, 3, 3, 3 });
         Assert.Equal(50, Score("5 of a Kind"));
 
         Do("ScorecardCommands.RollDice");
-        Rig(3, 3, 3, 3, 3);
+        Rig(new[] { 3, 3, 3, 3, 3 });
         Dice.UpdateFiveOfAKindBonus();
         Assert.Equal(0, Dice.GetScoreForVariety(Scorecard.Variety.FullHouse)); // no joker while Threes is free
         Do("Scorecard.OnClickSingleField 2", "ScorecardCommands.EndTurn");
@@ -100,7 +91,7 @@ public class ScoringTests : GameTest
         Assert.Equal(100, Score("5 of a Kind Bonus"));
 
         Do("ScorecardCommands.RollDice");
-        Rig(3, 3, 3, 3, 3);
+        Rig(new[] { 3, 3, 3, 3, 3 });
         Dice.UpdateFiveOfAKindBonus();
         Do("Scorecard.OnClickVarietyField 2", "ScorecardCommands.EndTurn");
         Assert.Equal(25, Score("Full House"));
