@@ -87,13 +87,15 @@ namespace Soomla.Store
 
     public static class StoreEvents
     {
+#pragma warning disable CS0067 // no purchase succeeds and no store error happens here
         public static event Action OnSoomlaStoreInitialized;
         public static event Action<PurchasableVirtualItem> OnMarketPurchaseStarted;
         public static event Action<PurchasableVirtualItem> OnMarketPurchaseCancelled;
         public static event Action<PurchasableVirtualItem, string, Dictionary<string, string>> OnMarketPurchase;
         public static event Action OnRestoreTransactionsStarted;
         public static event Action<bool> OnRestoreTransactionsFinished;
-        public static event Action<string> OnUnexpectedErrorInStore; // no store errors here
+        public static event Action<string> OnUnexpectedErrorInStore;
+#pragma warning restore CS0067
 
         internal static void Initialized() { OnSoomlaStoreInitialized?.Invoke(); }
         internal static void PurchaseStarted(PurchasableVirtualItem item) { OnMarketPurchaseStarted?.Invoke(item); }

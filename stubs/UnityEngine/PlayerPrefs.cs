@@ -18,7 +18,7 @@ namespace UnityEngine
 
         private static Data sData;
 
-        public static string FilePath
+        private static string FilePath
         {
             get { return Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") ?? "PlayerPrefs.json"; }
         }
