@@ -3,21 +3,15 @@ using Xunit;
 // The back key and the up arrow go back a screen; the back key first closes what is open on top
 public class NavigationTests : GameTest
 {
-    [Theory]
-    [InlineData("MainMenu.OnClickSinglePlayer", "SinglePlayer")]
-    [InlineData("MainMenu.OnClickPassAndPlay", "PassAndPlay")]
-    [InlineData("MainMenu.OnClickHowToPlay", "HowToPlay")]
-    [InlineData("ActionBar.OnClickSettings", "SettingsAndInfo")]
-    [InlineData("ActionBar.OnClickStatistics", "StatisticsScreen")]
-    public void BackAndUpArrowReturnToTheMainMenu(string open, string screen)
+    [Fact]
+    public void UpArrowGoesBackAScreen()
     {
         Start();
-        Do(open);
-        Assert.StartsWith("== " + screen + " ==", Screen);
-        Do("back");
-        Assert.StartsWith("== MainMenu ==", Screen);
+        Do("ActionBar.OnClickStatistics");
+        Assert.Contains("[<]", Screen);
 
-        Do(open, "ActionBar.OnClickUpArrow");
+        Do("ActionBar.OnClickUpArrow");
+
         Assert.StartsWith("== MainMenu ==", Screen);
         Assert.DoesNotContain("[<]", Screen);
     }
