@@ -193,7 +193,7 @@ namespace GooglePlayGames
             var changed = new List<MatchRecord>();
             foreach (MatchRecord record in PlayGamesStore.LoadMatches())
             {
-                if (TurnBasedClient.Visible(record, me) == null)
+                if (TurnBasedClient.Visible(record, player) == null)
                     continue;
                 SeenRecord seen;
                 if (!player.Seen.TryGetValue(record.Id, out seen) || seen.Version != record.Version)

@@ -190,7 +190,8 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         public void AcceptFromInbox(Action<bool, TurnBasedMatch> callback)
         {
             string me = Me;
-            List<TurnBasedMatch> matches = PlayGamesStore.LoadMatches().Where(m => Visible(m, me) != null).Select(m => new TurnBasedMatch(m, me)).ToList();
+            PlayerRecord player = MePlayer();
+            List<TurnBasedMatch> matches = PlayGamesStore.LoadMatches().Where(m => Visible(m, player) != null).Select(m => new TurnBasedMatch(m, me)).ToList();
             TurnBasedMatch waiting = matches.Find(m => m.TurnStatus == TurnBasedMatch.MatchTurnStatus.MyTurn ||
                 (m.Status == TurnBasedMatch.MatchStatus.Complete && m.Self.Status != Participant.ParticipantStatus.Finished));
             TurnBasedMatch invited = matches.Find(m => m.Status == TurnBasedMatch.MatchStatus.Active && m.TurnStatus == TurnBasedMatch.MatchTurnStatus.Invited);
@@ -336,16 +337,22 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         }
 
         // The match if it is the player's and not dismissed by them, else null
-        internal static MatchRecord Visible(MatchRecord record, string me)
+        internal static MatchRecord Visible(MatchRecord record, PlayerRecord player)
         {
-            if (me == null || record == null || record.Find(me) == null || PlayGamesStore.LoadPlayer(me).DismissedMatches.Contains(record.Id))
+            if (player == null || record == null || record.Find(player.Name) == null || player.DismissedMatches.Contains(record.Id))
                 return null;
             return record;
         }
 
+        // The signed-in player's record, or null while signed out
+        private PlayerRecord MePlayer()
+        {
+            return Me == null ? null : PlayGamesStore.LoadPlayer(Me);
+        }
+
         private MatchRecord Load(string matchId)
         {
-            return Visible(PlayGamesStore.LoadMatch(matchId), Me);
+            return Visible(PlayGamesStore.LoadMatch(matchId), MePlayer());
         }
 
         // The match, read fresh, if it is the player's turn in it, else null
