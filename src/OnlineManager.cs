@@ -332,7 +332,7 @@ public class OnlineManager : MonoBehaviour
 
         if (isIncremental)
         {
-            PlayGamesPlatform.Instance.IncrementAchievement(idKey, status, AchievementSuccess);
+            PlayGamesPlatform.Instance.SetStepsAtLeast(idKey, status, AchievementSuccess);
         }
         else
         {

@@ -243,7 +243,7 @@ public class ScorecardCommands : MonoBehaviour {
             mBonusFiveFace = mRolledDice[0].FaceValue;
             mBonusIsJoker = mScorecard.GetSinglesScore(mBonusFiveFace) != -1;
         } else {
-            mBonusFiveFace = val == 50 ? mRolledDice[0].FaceValue : 0;
+            mBonusFiveFace = val == 50 && mScorecard.GetFiveOfAKindStatus() == 50 ? mRolledDice[0].FaceValue : 0;
             mBonusIsJoker = false;
         }
     }
@@ -265,10 +265,6 @@ public class ScorecardCommands : MonoBehaviour {
         }
 
         bool recordStat = mScorecard.ShouldRecordStatistics;
-
-        if (recordStat) {
-            mScorecard.DeviceStatistics.RollAmount++;
-        }
 
         if (RollsLeft == 3) {
             // Fisher Yates shuffle
@@ -302,6 +298,10 @@ public class ScorecardCommands : MonoBehaviour {
             if (!rolledDieThisRoll) {
                 return;
             }
+        }
+
+        if (recordStat) {
+            mScorecard.DeviceStatistics.RollAmount++;
         }
 
         SetRolls(RollsLeft - 1);

@@ -246,6 +246,10 @@ public class OnlineTests : GameTest
         Assert.Contains("Play Games achievement ACHIEVEMENT_ID_PRECISION_SHOOTER: unlocked", shown);
         Assert.Contains("Play Games achievement ACHIEVEMENT_ID_SPRINTING_AHEAD: unlocked", shown);
         Assert.Contains("Play Games achievement ACHIEVEMENT_ID_OLD_FAITHFUL_DICE: 1 steps", shown);
+
+        Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1");
+        PlayTurn("Scorecard.OnClickVarietyField 8", new[] { 3, 3, 3, 3, 3 }); // reports the total, 2
+        Assert.Contains("Play Games achievement ACHIEVEMENT_ID_OLD_FAITHFUL_DICE: 2 steps", Do("ActionBar.OnClickAchievements"));
     }
 
     [Fact]

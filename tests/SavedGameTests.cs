@@ -93,10 +93,11 @@ public class SavedGameTests : GameTest
     public void FinishedGameLeavesNoSave()
     {
         Start();
-        Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1");
-        PlayTurn(Boxes[0]);
-        Do("back", "press SavedGame");
-        for (int i = 1; i < Boxes.Length; i++)
+        Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1", "ScorecardCommands.RollDice");
+        Rig(new[] { 3, 3, 3, 3, 3 }); // left with five of a kind while its box is empty
+        Do("back", "press SavedGame", Boxes[19], "ScorecardCommands.EndTurn");
+        Assert.Equal("Score 50", Text("Tab1")); // 50, and no bonus
+        for (int i = 0; i < Boxes.Length - 1; i++)
         {
             PlayTurn(Boxes[i]);
         }

@@ -12,10 +12,11 @@ public class SinglePlayerTests : GameTest
     public void SoloGameEndsWithTheTotalOfItsBoxesAndBonuses()
     {
         Start();
-        Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1");
+        Do("MainMenu.OnClickSinglePlayer", "SinglePlayer.OnClickPlay 1", "ScorecardCommands.RollDice");
+        Do("ScorecardCommands.ToggleDie 0", "ScorecardCommands.ToggleDie 1", "ScorecardCommands.ToggleDie 2", "ScorecardCommands.ToggleDie 3", "ScorecardCommands.ToggleDie 4");
         foreach (string box in Boxes)
         {
-            PlayTurn(box);
+            PlayTurn(box); // the first turn's second roll, with all five dice held, rolls nothing
         }
 
         Assert.True(Card.GameOver);
@@ -31,6 +32,7 @@ public class SinglePlayerTests : GameTest
         Do("ActionBar.OnClickStatistics");
         Assert.Contains("Solo Games: 1", Screen);
         Assert.Contains("Score Total: " + total, Screen);
+        Assert.Contains("Roll Amount: 20\n", Screen);
     }
 
     [Fact]

@@ -111,10 +111,10 @@ namespace GooglePlayGames
             UpdatePlayer(p => AchievementOf(p, achievementID).Progress = Math.Max(AchievementOf(p, achievementID).Progress, progress), callback);
         }
 
-        // The step totals are not known here, so steps never unlock
-        public void IncrementAchievement(string achievementId, int steps, Action<bool> callback)
+        // Raises the steps to at least the total; the step totals are not known here, so steps never unlock
+        public void SetStepsAtLeast(string achievementId, int steps, Action<bool> callback)
         {
-            UpdatePlayer(p => AchievementOf(p, achievementId).Steps += steps, callback);
+            UpdatePlayer(p => AchievementOf(p, achievementId).Steps = Math.Max(AchievementOf(p, achievementId).Steps, steps), callback);
         }
 
         // Keeps the best (highest) score of each board
