@@ -98,7 +98,7 @@ public class GameConsole
         MonoBehaviour target = names.Length != 2 ? null : mScene.Roots.SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>())
             .FirstOrDefault(b => b.GetType().Name == names[0]);
         MethodInfo method = target?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-            .FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length == (arg == null ? 0 : 1));
+            .FirstOrDefault(m => m.Name == names[1] && m.GetParameters().Length == (arg == null ? 0 : 1) && IsHandler(m));
         if (method == null)
         {
             Engine.Print("Unknown command '" + handler + "' (help lists the commands)");
@@ -115,6 +115,12 @@ public class GameConsole
         }
     }
 
+    // The game's own scripts, and the colour picker as the settings screen's picker calls it; no other stand-in's member
+    private static bool IsHandler(MethodInfo method)
+    {
+        return method.DeclaringType.Assembly == typeof(Scorecard).Assembly || (method.DeclaringType == typeof(HSVPicker) && method.Name == "AssignColor");
+    }
+
     private static object Convert(string arg, Type type)
     {
         if (type == typeof(Color))
@@ -129,11 +135,8 @@ public class GameConsole
     public string Screen()
     {
         var lines = new List<string>();
-        foreach (GameObject root in mScene.Roots)
+        foreach (GameObject root in mScene.Roots.Where(GameScene.IsShown))
         {
-            var canvas = root.GetComponent<Canvas>();
-            if (!root.activeSelf || (canvas != null && !canvas.enabled))
-                continue;
             var part = new List<string>();
             Print(root, part);
             if (part.Count > 0)

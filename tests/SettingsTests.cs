@@ -8,6 +8,7 @@ public class SettingsTests : GameTest
     public void TogglesAreKeptAcrossRestarts()
     {
         Start();
+        Assert.Contains("No visible button or toggle 'SoundToggle'", Do("press SoundToggle")); // the settings screen is closed
         Do("ActionBar.OnClickSettings", "press SoundToggle", "press ScoreHintToggle", "press AutoShowToggle", "press FasterAIToggle", "press SilentAIToggle");
 
         Start();

@@ -12,6 +12,7 @@ public class StoreTests : GameTest
         Assert.Contains("== UpgradePopup ==\nPremium Upgrade", Screen);
 
         Assert.Contains("Store: purchase of premium_upgrade cancelled", Do("UpgradePopup.OnClickBuy"));
+        Assert.Contains("Unknown command 'AdManager.DisableAllAdsForever'", Do("AdManager.DisableAllAdsForever"));
 
         Assert.Contains("[Cart]", Screen);
         Assert.True(Scene.Get<AdManager>().IsBannerShowing);
