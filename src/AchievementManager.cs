@@ -216,7 +216,7 @@ public class AchievementManager : MonoBehaviour
             {
                 if (OnlineManager.Instance.ReportAchievement(i, achievement.IdKey, achievement.Status, achievement.IsIncremental))
                 {
-                    i = 0;   // We just always reset, in case there is an error in our flow and something needs reporting that doesn't. It's better this way.
+                    i = -1;   // We just always reset, in case there is an error in our flow and something needs reporting that doesn't. It's better this way.
                     yield return waitForSecondsReport;
                 }
                 else

@@ -304,7 +304,7 @@ public class ComputerAI : MonoBehaviour
 					    cat.Chance = 1 - Mathf.Pow((float) 23 / 24, mCommands.RollsLeft);
 				    }
 				    int max = 0;
-				    for(int i = 0; i < 5; ++i)
+				    for(int i = 0; i < 6; ++i)
 				    {
 					    if(mDiceValues[i] > 0 && mDiceValues[i] * 4 + 6 > max)
 					    {

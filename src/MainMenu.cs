@@ -226,7 +226,7 @@ public class MainMenu : CanvasScreen
 			else
 			{
 				sStringBuilder.Remove(0, sStringBuilder.Length);
-				sStringBuilder.Append("Pass and Play\n<size=%60>");
+				sStringBuilder.Append("Pass and Play\n<size=60%>");
 				for (int p = 0; p < Scorecard.kMaxPassAndPlayPlayers && names[p] != string.Empty; p++)
 				{
 					if (p != 0)

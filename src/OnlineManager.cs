@@ -211,8 +211,11 @@ public class OnlineManager : MonoBehaviour
 
         yield return www;
 
-        Texture2D image = www.texture;
-        sUserImageCache[address] = image;
+        Texture2D image = string.IsNullOrEmpty(www.error) ? www.texture : null;
+        if (image != null)
+        {
+            sUserImageCache[address] = image;
+        }
 
         callback(player, image);
     }
@@ -435,7 +438,17 @@ public class OnlineManager : MonoBehaviour
                     "Creating Game", "Connecting to Google Play Games...", 
                     null, null, null, null, null, null, null);
 
-            PlayGamesPlatform.Instance.TurnBased.CreateQuickMatch(1, 1, variant, OnMatchStarted);
+            PlayGamesPlatform.Instance.TurnBased.CreateQuickMatch(1, 1, variant, (bool success, TurnBasedMatch match) =>
+            {
+                if (!success)
+                {
+                    PopupManager.Instance.RemovePopup(mAutoMatchPopupId);
+                    mAutoMatchPopupId = -1;
+                    ShowConnectionError();
+                }
+
+                OnMatchStarted(success, match);
+            });
         }
     }
 
@@ -619,7 +632,7 @@ public class OnlineManager : MonoBehaviour
             break;
 
             case TurnBasedMatch.MatchStatus.Active:
-            if (match.TurnStatus == TurnBasedMatch.MatchTurnStatus.MyTurn)
+            if (match.TurnStatus == TurnBasedMatch.MatchTurnStatus.MyTurn && opponent != null)
             {
                 string message;
 
@@ -879,7 +892,7 @@ public class OnlineManager : MonoBehaviour
 
     private void ShowAutomatchWindow(TurnBasedMatch match)
     {
-        if (mAutoMatchPopupId == -1)
+        if (mAutoMatchPopupId == -1 || mAutoMatchId == string.Empty)
         {
             MainScreenManager.ResetScreens();
             mAutoMatchId = match.MatchId;

@@ -202,7 +202,7 @@ public class SaveManager : MonoBehaviour
     /// <param name="match">No data if the match is invalid</param>
     private static void InvalidSaveCheck(TurnBasedMatch match)
     {
-        if(match == null || match.Status != TurnBasedMatch.MatchStatus.Active)
+        if(match == null || (match.Status != TurnBasedMatch.MatchStatus.Active && match.Status != TurnBasedMatch.MatchStatus.AutoMatching))
         {
             RemoveOnlineSavedGame(sCurrentInvalidIdCheck);
         }

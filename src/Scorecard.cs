@@ -721,6 +721,9 @@ public class Scorecard : CanvasScreen
             // Match didn't fully load? Return to main screen.
             mOnlinePlayerList.gameObject.SetActive(false);
             mLocalPlayerList.gameObject.SetActive(true);
+            mPlayerList = mLocalPlayerList;
+            PlayerCount = 2;
+            mPlayerList.SetPlayerAmount(PlayerCount);
 
             mLocalPlayerList.SetupPlayerInfo(0, "Unknown #1");
             mLocalPlayerList.SetupPlayerInfo(1, "Unknown #2");

@@ -131,6 +131,9 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get; private set; }
+
+        // Nothing is downloaded, so there is never an error
+        public string error { get; private set; }
     }
 
     public class Texture2D : Object
