@@ -74,7 +74,9 @@ public class GameConsole
     {
         string[] words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         GameObject obj = words.Length > 0 ? mScene.Find(words[0], words.Length > 1 ? int.Parse(words[1]) : 1) : null;
-        if (obj != null && obj.GetComponent<Button>() != null)
+        if (obj != null && !Reaches(obj))
+            Engine.Print("'" + words[0] + "' is behind a popup");
+        else if (obj != null && obj.GetComponent<Button>() != null)
             obj.GetComponent<Button>().onClick.Invoke();
         else if (obj != null && obj.GetComponent<Toggle>() != null)
             obj.GetComponent<Toggle>().isOn = !obj.GetComponent<Toggle>().isOn;
@@ -86,10 +88,19 @@ public class GameConsole
     {
         string[] words = rest.Split(' ', 2);
         GameObject obj = mScene.Find(words[0]);
-        if (obj != null && obj.GetComponent<InputField>() != null)
+        if (obj != null && !Reaches(obj))
+            Engine.Print("'" + words[0] + "' is behind a popup");
+        else if (obj != null && obj.GetComponent<InputField>() != null)
             obj.GetComponent<InputField>().text = words.Length > 1 ? words[1] : string.Empty;
         else
             Engine.Print("No visible input field '" + words[0] + "'");
+    }
+
+    // A tap reaches only the front: the popups' background while it shows, else the upgrade popup while it is open
+    private bool Reaches(GameObject obj)
+    {
+        GameObject front = mScene.Find("Background") ?? (UpgradePopup.Instance.IsOpen ? UpgradePopup.Instance.gameObject : null);
+        return front == null || front.GetComponentsInChildren<Transform>().Contains(obj.transform);
     }
 
     private void Tap(string handler, string arg)

@@ -65,7 +65,8 @@ public class SavedGameTests : GameTest
 
         Start();
         Assert.Contains("Player 1, Player 2 [Remove]]", Screen);
-        Do("press SavedGame");
+        Assert.Contains("'SavedGame' is behind a popup", Do("ActionBar.OnClickCart", "press SavedGame"));
+        Do("back", "press SavedGame");
 
         Assert.Equal(card, Screen);
         Assert.Equal(1, Card.PlayerTurn);
