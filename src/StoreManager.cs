@@ -103,7 +103,7 @@ public class StoreManager : MonoBehaviour
 
             if (forceSuccess)
             {
-                PopupManager.Instance.CreatePopup(1, PopupManager.Importance.AlwaysOnTop,
+                PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.AlwaysOnTop,
                     "Upgrade Complete", "All ads will be banished. Thank you for your support!",
                     null, null, null, null, null, null, null);
             }
@@ -164,7 +164,7 @@ public class StoreManager : MonoBehaviour
         {
             if (mIsRestoringManually)
             {
-                PopupManager.Instance.CreatePopup(1, PopupManager.Importance.AlwaysOnTop,
+                PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.AlwaysOnTop,
                     "Restoration", "Any previous purchase has been restored.",
                     null, null, null, null, null, null, null);
             }
@@ -175,7 +175,7 @@ public class StoreManager : MonoBehaviour
         {
             if (mIsRestoringManually)
             {
-                PopupManager.Instance.CreatePopup(1, PopupManager.Importance.AlwaysOnTop,
+                PopupManager.Instance.CreatePopup(PopupManager.Template.OkButton, PopupManager.Importance.AlwaysOnTop,
                     "Restoration Error", "There was problem connecting to the Google Play Store to restore your purchases. Please check your connection and try again.",
                     null, null, null, null, null, null, null);
             }
