@@ -1797,11 +1797,11 @@ public class Scorecard : CanvasScreen
             {
                 AchievementManager.Instance.GainAchievement(AchievementManager.Id.Illustraightor);
             }
-            else if (score.SinglesBonus == -1 && score.IsSelected(1) && score.SinglesSubtotalSelected >= 63)
+            else if (score.SinglesBonus == -1 && score.IsSelected(1) && score.SinglesSubtotalSelected >= PlayerScore.SinglesBonusNeeded)
             {
                 AchievementManager.Instance.GainAchievement(AchievementManager.Id.BountyHunter);
             }
-            else if (score.ColorsBonus == -1 && score.IsSelected(2) && score.ColorsSubtotalSelected >= 65)
+            else if (score.ColorsBonus == -1 && score.IsSelected(2) && score.ColorsSubtotalSelected >= PlayerScore.ColorsBonusNeeded)
             {
                 AchievementManager.Instance.GainAchievement(AchievementManager.Id.ColorStreak);
             }
